@@ -1,0 +1,8 @@
+using PlayFab;
+using UnityEngine;
+
+public class GameVersion : MonoBehaviour
+{
+    public string gameVersion;
+
+}
