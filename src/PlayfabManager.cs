@@ -370,7 +370,7 @@ public class PlayfabManager : MonoBehaviour
         TMP_Text[] xp = XPPanel.GetComponentsInChildren<TMP_Text>();
         xp[1].text = currentXP.ToString();
         xp[3].text = levelUp.ToString();
-        xp[5].text = thisPlayer.level.ToString();
+        xp[5].text = (thisPlayer.level + levelUpAmount).ToString();
 
     }
 
