@@ -88,14 +88,16 @@ public static class Program
 
     static void Show()
     {
-        var names = Object.FindObjectsOfType<GameObject>().GroupBy(g => g.name).Select(g => g.Count() > 1 ? $"{g.Key} x{g.Count()}"
-            : g.First().GetComponent<Rigidbody2D>() == null ? g.Key : $"{g.Key} at ({g.First().transform.position.x:0.0}, {g.First().transform.position.y:0.0})");
+        var names = Object.FindObjectsOfType<GameObject>().GroupBy(g => g.name).Select(g => g.Key + (g.Count() > 1 ? $" x{g.Count()}" : "")
+            + (g.Count() <= 5 && g.First().GetComponent<CircleCollider2D>() != null ? " at " + string.Join(" ", g.Select(Where)) : ""));
         Console.WriteLine($"== Screen at {Time.time:0.00} s: {string.Join(", ", names)}");
         foreach (var t in Object.FindObjectsOfType<TMP_Text>())
         {
             Console.WriteLine($"   {t.gameObject.name}: {t.text}");
         }
     }
+
+    static string Where(GameObject g) => $"({g.transform.position.x:0.0}, {g.transform.position.y:0.0})";
 
     static GameObject Make(string name, GameObject parent = null, string tag = "Untagged", bool active = true, float x = 0, float y = 0)
     {

@@ -201,11 +201,13 @@ public class GameTests
         Menu();
         Run("click Play", "wait 1");
         Find("EnemySpawner").SetActive(false);
-        Get<PowerupSpawnerScript>("PowerupSpawner").timePerPowerup = 0.1f;
+        var spawner = Get<PowerupSpawnerScript>("PowerupSpawner");
+        spawner.timePerPowerup = 0.1f;
         Run("wait 500");
-        var boxes = All("ArrowBox(Clone)").Select(g => g.transform.position).ToList();
-        Assert.InRange(boxes.Count, 56, 84);
-        Assert.All(boxes, p => Assert.True(p.x == MathF.Floor(p.x) && p.y == MathF.Floor(p.y) && p.x >= -19 && p.y < 19));
+        Assert.InRange(All("ArrowBox(Clone)").Length, 56, 84);
+        Array.ForEach(new string[1000], _ => spawner.Spawn());
+        var boxes = All("ArrowBox(Clone)").Select(g => g.transform.position);
+        Assert.All(boxes.SelectMany(p => new[] { p.x, p.y }), c => Assert.True(c == MathF.Floor(c) && c >= -19 && c < 19));
     }
 
     [Fact]
