@@ -439,14 +439,15 @@ public static class Engine
             body.force = default;
         }
         var all = Object.FindObjectsOfType<CircleCollider2D>();
+        var moving = all.Select(c => c.GetComponent<Rigidbody2D>() != null).ToArray();
+        var at = all.Select(c => (Vector2)c.transform.position).ToArray();
         var touching = new HashSet<(CircleCollider2D, CircleCollider2D)>();
         for (int i = 0; i < all.Length; i++)
         {
             for (int j = i + 1; j < all.Length; j++)
             {
                 var (a, b) = (all[i], all[j]);
-                if ((a.GetComponent<Rigidbody2D>() != null || b.GetComponent<Rigidbody2D>() != null)
-                    && Vector2.Distance(a.transform.position, b.transform.position) < a.radius + b.radius
+                if ((moving[i] || moving[j]) && Vector2.Distance(at[i], at[j]) < a.radius + b.radius
                     && touching.Add((a, b)) && !contacts.Contains((a, b)))
                 {
                     Collide(a.gameObject, b.gameObject);
