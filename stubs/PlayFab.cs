@@ -64,7 +64,8 @@ public static class PlayFabClientAPI
     public static void UpdatePlayerStatistics(UpdatePlayerStatisticsRequest request, Action<UpdatePlayerStatisticsResult> done, Action<PlayFabError> failed) =>
         Call(title =>
         {
-            request.Statistics.ForEach(s => Find(title, null).Stats[s.StatisticName] = s.Value);
+            var stats = Find(title, null).Stats;
+            request.Statistics.ForEach(s => stats[s.StatisticName] = s.Value);
             return new UpdatePlayerStatisticsResult();
         }, done, failed);
 
