@@ -55,6 +55,5 @@ public class ManagerScript : MonoBehaviour
     {
         playfab.SendLeaderboard(score - seed);
         playfab.SetScore(score - seed);
-        playfab.GetLeaderboard();
     }
 }

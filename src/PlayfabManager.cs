@@ -323,27 +323,28 @@ public class PlayfabManager : MonoBehaviour
 
     void GetXPLeaderboard()
     {
-        var request = new GetLeaderboardRequest 
+        var request = new GetPlayerStatisticsRequest 
         {
-            StatisticName = "Experience",
-            StartPosition = 0,
-            MaxResultsCount = 100
+            StatisticNames = new List<string> { "Levels", "Experience" }
         };
-        PlayFabClientAPI.GetLeaderboard(request, OnXPLeaderboardGet, OnError);
+        PlayFabClientAPI.GetPlayerStatistics(request, OnXPLeaderboardGet, OnError);
         Debug.LogWarning("GotIt");
     }
 
-    void OnXPLeaderboardGet (GetLeaderboardResult _result)
+    void OnXPLeaderboardGet (GetPlayerStatisticsResult _result)
     {
         Debug.LogWarning("Writing");
         Debug.LogWarning(thisPlayer.name);
-        foreach (var item in _result.Leaderboard)
+        foreach (var item in _result.Statistics)
         {
             
-            if (item.PlayFabId == localID)
+            if (item.StatisticName == "Levels")
             {
-                currentXP = item.StatValue;
-                break;
+                thisPlayer.level = item.Value;
+            }
+            else if (item.StatisticName == "Experience")
+            {
+                currentXP = item.Value;
             }
         }
         SendXPLeaderboard(CScore + currentXP);
@@ -387,6 +388,7 @@ public class PlayfabManager : MonoBehaviour
     private void OnLeaderboardUpdate(UpdatePlayerStatisticsResult result)
     {
         Debug.LogWarning("Statistics sent");
+        GetLeaderboard();
     }
 
     public void SetNameChange()

@@ -78,6 +78,13 @@ public static class PlayFabClientAPI
                 .Skip(request.StartPosition).Take(request.MaxResultsCount).ToList()
         }, done, failed);
 
+    public static void GetPlayerStatistics(GetPlayerStatisticsRequest request, Action<GetPlayerStatisticsResult> done, Action<PlayFabError> failed) =>
+        Call(title => new GetPlayerStatisticsResult
+        {
+            Statistics = Find(title, null).Stats.Where(s => request.StatisticNames.Contains(s.Key))
+                .Select(s => new StatisticValue { StatisticName = s.Key, Value = s.Value }).ToList()
+        }, done, failed);
+
     // The signed-in player where no id is given.
     static Account Find(Title title, string id) =>
         title.Accounts.Values.FirstOrDefault(a => a.Id == (string.IsNullOrEmpty(id) ? player : id)) ?? throw new Exception("Account not found");

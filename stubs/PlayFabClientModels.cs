@@ -94,3 +94,19 @@ public class PlayerLeaderboardEntry
     public string PlayFabId, DisplayName;
     public int Position, StatValue;
 }
+
+public class GetPlayerStatisticsRequest
+{
+    public List<string> StatisticNames;
+}
+
+public class GetPlayerStatisticsResult
+{
+    public List<StatisticValue> Statistics;
+}
+
+public class StatisticValue
+{
+    public string StatisticName;
+    public int Value;
+}

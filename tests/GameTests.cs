@@ -311,7 +311,8 @@ public class GameTests
     public void ScoreAddsExperienceAndLevelsUp()
     {
         Menu();
-        File.WriteAllText(data, Saved.Replace("\"Stats\":{}", "\"Stats\":{\"Experience\":25,\"Levels\":2}"));
+        var others = string.Concat(Enumerable.Range(1, 100).Select(i => $"\"d{i}\":{{\"Id\":\"P{i}\",\"Stats\":{{\"Scores\":99,\"Levels\":9,\"Experience\":99}}}},"));
+        File.WriteAllText(data, Saved.Replace("\"Stats\":{}", "\"Stats\":{\"Experience\":25,\"Levels\":2}").Replace("{\"tester", "{" + others + "\"tester"));
         Level();
         Die(30);
         Assert.Contains("\"Experience\":15,\"Levels\":3", Saved);
