@@ -24,7 +24,7 @@ public class ChaserEnemyScript : MonoBehaviour
         seeker = GetComponent <Seeker>();
         rb = GetComponent <Rigidbody2D>();
         
-        GameObject[] gos = FindObjectsOfType<GameObject>() as GameObject[];
+        GameObject[] gos = FindObjectsOfType<GameObject>();
         foreach (GameObject go in gos) 
         { 
             if (go.CompareTag("Player"))

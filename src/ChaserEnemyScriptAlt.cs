@@ -19,7 +19,7 @@ public class ChaserEnemyScriptAlt : MonoBehaviour
         sr2.color = new Color(sr2.color.r, sr2.color.g, sr2.color.b, .5f);
         StartCoroutine(StartKilling());
         rb = GetComponent <Rigidbody2D>();
-        GameObject[] gos = FindObjectsOfType<GameObject>() as GameObject[];
+        GameObject[] gos = FindObjectsOfType<GameObject>();
         foreach (GameObject go in gos) 
         { 
             if (go.CompareTag("Player"))

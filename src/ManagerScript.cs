@@ -22,7 +22,7 @@ public class ManagerScript : MonoBehaviour
         {
             return;
         }
-        GameObject[] gos = FindObjectsOfType<GameObject>() as GameObject[];
+        GameObject[] gos = FindObjectsOfType<GameObject>();
         foreach (GameObject go in gos) 
         { 
             if (go.CompareTag("PlayfabManager"))

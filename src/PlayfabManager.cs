@@ -59,7 +59,7 @@ public class PlayfabManager : MonoBehaviour
         {
             return;
         }
-        GameObject[] gos = FindObjectsOfType<GameObject>() as GameObject[];
+        GameObject[] gos = FindObjectsOfType<GameObject>();
         foreach (GameObject go in gos) 
         { 
             if (go.CompareTag("Leaderboard"))

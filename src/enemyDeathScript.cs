@@ -9,7 +9,7 @@ public class enemyDeathScript : MonoBehaviour
 
     void Start()
     {
-        GameObject[] gos = FindObjectsOfType<GameObject>() as GameObject[];
+        GameObject[] gos = FindObjectsOfType<GameObject>();
         foreach (GameObject go in gos) 
         { 
             if (go.CompareTag("Manager"))
