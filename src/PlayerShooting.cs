@@ -17,7 +17,7 @@ public class PlayerShooting : MonoBehaviour
     {
         seed = Random.Range(2000, 200000);
         arrows += seed;
-        StartStuff();
+        SetStartingArrows();
     }
 
     // Update is called once per frame
@@ -35,7 +35,7 @@ public class PlayerShooting : MonoBehaviour
         }
         arrowT.text = (arrows - seed).ToString();
     }
-    void StartStuff()
+    void SetStartingArrows()
     {
         arrows = 40 + seed;
     }

@@ -295,11 +295,11 @@ public class PlayfabManager : MonoBehaviour
                 }
             }
         }
-        WriteStuff();
-        GetXPLeaderboard();
+        WriteLeaderboard();
+        GetLevelAndXP();
     }
 
-    void WriteStuff()
+    void WriteLeaderboard()
     {
         int x = 1;
         foreach(var item in LBStatSlots)
@@ -321,17 +321,17 @@ public class PlayfabManager : MonoBehaviour
                 thisSlot[3].text = thisPlayer.score.ToString();
     }
 
-    void GetXPLeaderboard()
+    void GetLevelAndXP()
     {
         var request = new GetPlayerStatisticsRequest 
         {
             StatisticNames = new List<string> { "Levels", "Experience" }
         };
-        PlayFabClientAPI.GetPlayerStatistics(request, OnXPLeaderboardGet, OnError);
+        PlayFabClientAPI.GetPlayerStatistics(request, OnLevelAndXPGet, OnError);
         Debug.LogWarning("GotIt");
     }
 
-    void OnXPLeaderboardGet (GetPlayerStatisticsResult _result)
+    void OnLevelAndXPGet (GetPlayerStatisticsResult _result)
     {
         Debug.LogWarning("Writing");
         Debug.LogWarning(thisPlayer.name);
